@@ -109,11 +109,11 @@ namespace MoreZombies
                 // The timer resets to zero rather than subtracting the interval, so a spawn
                 // blocked by a campfire waits a full 30 seconds before the next try.
                 timer = 0f;
-                SpawnZombieInFront();
+                SpawnZombieAroundPlayer();
             }
         }
 
-        void SpawnZombieInFront()
+        void SpawnZombieAroundPlayer()
         {
             Character p = GetComponent<Character>();
             if (p == null) return;
